@@ -1,0 +1,9 @@
+namespace Valtatia.HardwareInterface.DataModels.Commands
+{
+    /// <summary>
+    /// Response to <see cref="MessageScaleCreateUpdateOposCmdV1"/>
+    /// </summary>
+    public class MessageScaleCreateUpdateOposResV1 : MessageResponseBase
+    {
+    }
+}
