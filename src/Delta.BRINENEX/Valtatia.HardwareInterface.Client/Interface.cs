@@ -782,9 +782,8 @@ namespace Valtatia.HardwareInterface.Client
                     }
                 }
             }
-            else if (message.GetType().IsSubclassOf(typeof(MessageResponseBase)))
+            else if (message is MessageResponseBase commandResponse)
             {
-                MessageResponseBase commandResponse = (MessageResponseBase)message;
                 __commandListSemaphore.Wait();
                 try
                 {
